@@ -13,6 +13,12 @@ check() { # name, then the command that must succeed
     else failed=$((failed + 1)); echo "FAIL $name"; fi
 }
 
+poll() { # the command to retry, every 0.1 s for up to 5 s
+    for _ in $(seq 50); do "$@" && return; sleep 0.1; done; return 1
+}
+
+gone() { ! kill -0 "$1" 2>/dev/null; }
+
 launch() { # log folder, arguments
     local dir=$1; shift
     mkdir -p "$dir" && TMPDIR=$dir mono "$EXE" "$@"
@@ -21,13 +27,11 @@ launch() { # log folder, arguments
 no_argument_shows_message_box() {
     local ok=1
     Xvfb -displayfd 3 -nolisten tcp 3>"$WORK/display" 2>/dev/null & local xvfb=$!
-    for _ in $(seq 50); do [ -s "$WORK/display" ] && break; sleep 0.1; done
+    poll test -s "$WORK/display"
     export DISPLAY=:$(cat "$WORK/display")
     launch "$WORK/a" & local app=$!
     local win=$(timeout 30 xdotool search --sync --name '^Params Passed$' | head -1)
-    if [ -n "$win" ] && xdotool windowfocus --sync "$win" key Return; then
-        for _ in $(seq 50); do kill -0 $app 2>/dev/null || { ok=0; break; }; sleep 0.1; done
-    fi
+    [ -n "$win" ] && xdotool windowfocus --sync "$win" key Return && poll gone $app && ok=0
     kill $app $xvfb 2>/dev/null; wait $app $xvfb 2>/dev/null
     return $ok
 }
@@ -36,7 +40,7 @@ installer_is_started_silently() {
     local setup=$WORK/b/setup.sh
     mkdir -p "$WORK/b" && printf '#!/bin/sh\nprintf "%%s\\n" "$@" > "%s"\n' "$WORK/b/args" > "$setup"
     chmod +x "$setup" && launch "$WORK/b" "$setup" || return 1
-    for _ in $(seq 50); do [ -s "$WORK/b/args" ] && break; sleep 0.1; done
+    poll test -s "$WORK/b/args"
     # Under Mono the parent lookup itself fails: that error is the one line logged.
     [ "$(cat "$WORK/b/args")" = $'/s\n/vLAUNCH_AFTER=1' ] &&
         [ "$(wc -l < "$WORK/b/LaunchAfterParentCloses.log")" = 1 ]
