@@ -30,7 +30,7 @@ no_argument_shows_message_box() {
     poll test -s "$WORK/display"
     export DISPLAY=:$(cat "$WORK/display")
     launch "$WORK/a" & local app=$!
-    local win=$(timeout 30 xdotool search --sync --name '^Params Passed$' | head -1)
+    local win=$(timeout 30 xdotool search --sync --onlyvisible --name '^Params Passed$' | head -1)
     [ -n "$win" ] && xdotool windowfocus --sync "$win" key Return && poll gone $app && ok=0
     kill $app $xvfb 2>/dev/null; wait $app $xvfb 2>/dev/null
     return $ok
