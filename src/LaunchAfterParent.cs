@@ -55,12 +55,12 @@ namespace LaunchAfterParentCloses
                 // The "Process" counter instance is looked up by process name, so with several
                 // copies of this program running the instance may not be this process and the
                 // parent ID read can belong to another one.
-                PerformanceCounter myParentID = new PerformanceCounter("Process",
+                using PerformanceCounter myParentID = new PerformanceCounter("Process",
                     "Creating Process ID", procName);
                 Trace.WriteLine(
                     "After PerformanceCounter myParentID = new PerformanceCounter(Process, Creating Process ID, procName)");
 
-                Process proc = Process.GetProcessById((int) myParentID.RawValue);
+                using Process proc = Process.GetProcessById((int) myParentID.RawValue);
                 Trace.WriteLine("After Process proc = Process.GetProcessById((int)myParentID.RawValue)");
 
                 string ParentName = proc.ProcessName;
