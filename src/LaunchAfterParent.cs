@@ -12,7 +12,7 @@ namespace LaunchAfterParentCloses
         private const string MSG_MISSING_FILE_TITLE = "Required File Missing";
         private const string MSG_MISSING_FILE = "File not found :\n{0}";
         private const string strAppName = "LaunchAfterParentCloses";
-        ITLogging ITLogging1 = new ITLogging();
+        ITLogging logging = new ITLogging();
 
         private const string strMsgTitle = "Params Passed";
         private const string strMsg = "No Params Passed";
@@ -86,7 +86,7 @@ namespace LaunchAfterParentCloses
             catch (Exception e)
             {
                 Trace.WriteLine(e.Message);
-                ITLogging1.WriteLogString(e.Message, strAppName);
+                logging.WriteLogString(e.Message, strAppName);
             }
         }
 
@@ -130,7 +130,7 @@ namespace LaunchAfterParentCloses
             catch (Exception e)
             {
                 Trace.WriteLine(e.Message);
-                ITLogging1.WriteLogString(e.Message, strAppName);
+                logging.WriteLogString(e.Message, strAppName);
                 myProcess.Dispose();
             }
         }
