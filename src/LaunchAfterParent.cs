@@ -37,10 +37,10 @@ namespace LaunchAfterParentCloses
             Trace.WriteLine(string.Format("Main --> File to launch: {0}.",
                 strFileToLaunch));
 
-            LaunchAfterParent mini = new LaunchAfterParent();
+            LaunchAfterParent launcher = new LaunchAfterParent();
 
-            mini.WaitForParentToClose();
-            mini.LaunchFile(strFileToLaunch);
+            launcher.WaitForParentToClose();
+            launcher.LaunchFile(strFileToLaunch);
         }
 
         public void WaitForParentToClose()
